@@ -1,0 +1,65 @@
+using System.Timers;
+
+namespace SupportPackageDistributor.Application;
+
+/// <summary>
+/// Shared timers that start on first access; the intervals are in seconds, so 60 gives 60000 ms.
+/// </summary>
+public static class ApplicationServicesTimers
+{
+    #region Constants
+    const int BifLazyInterval = 60;
+    const int BifShortInterval = 15;
+    #endregion
+
+    #region Fields
+    private static Timer _lazyIntervalTimer;
+    private static Timer _shortIntervalTimer;
+    #endregion
+
+    #region Properties
+    /// <summary>
+    /// Lazy creation here has no locking, so two threads that access it first at the same moment
+    /// can each create a timer.
+    /// </summary>
+    public static Timer LazyIntervalTimerInstance
+    {
+        get
+        {
+            if (_lazyIntervalTimer != null)
+            {
+                return _lazyIntervalTimer;
+            }
+
+            _lazyIntervalTimer = new Timer
+            {
+                Interval = BifLazyInterval * 1000d
+            };
+
+            _lazyIntervalTimer.Start();
+
+            return _lazyIntervalTimer;
+        }
+    }
+
+    public static Timer ShortIntervalTimerInstance
+    {
+        get
+        {
+            if (_shortIntervalTimer != null)
+            {
+                return _shortIntervalTimer;
+            }
+
+            _shortIntervalTimer = new Timer
+            {
+                Interval = BifShortInterval * 1000d
+            };
+
+            _shortIntervalTimer.Start();
+
+            return _shortIntervalTimer;
+        }
+    }
+    #endregion
+}
