@@ -278,7 +278,7 @@ namespace DiagnosisPlatformApiClient
             // settings.
             var proxySettingsDto = await _dpApiValueProvider.Get<dtos.V2_0.ProxySettingsDto>(
                 ApiVersion.V2_0, ApiMethod.ProxySettings,
-                additionalHeaders: new Dictionary<string, string>() { { "x-url", url } },
+                header: new Dictionary<string, string>() { { "x-url", url } },
                 cancellationToken: cancellationToken);
             _logger.LogInformation($"Result for DpApi query for web proxy with url: address = {proxySettingsDto?.Address}; port = {proxySettingsDto?.Port}; username null? {proxySettingsDto?.Username == null}; password null? {proxySettingsDto?.Password == null}");
 

@@ -15,6 +15,7 @@ using System.Threading;
 using System.Timers;
 using Environment = System.Environment;
 using Timer = System.Timers.Timer;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using System.Windows;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
@@ -232,8 +233,8 @@ public partial class App
                     // Check for files in Watch Folder not being submitted yet
                     _jobFileQueue.AddUnfinishedUploadTasksToQueue(
                         JobFileWatcher.GetUnfinishedUploadJobFiles(
-                            jobWatchFolder: _settings.JobWatchFolder,
-                            watchFilter: _settings.WatchFilter,
+                            directory: _settings.JobWatchFolder,
+                            filter: _settings.WatchFilter,
                             loggerFactory: SingleInstance.LoggerFactory));
 
 
@@ -280,7 +281,7 @@ public partial class App
         // With no arguments given, the process's own command line is parsed instead.
         Arguments receivedArguments =
             argSolver.MapToArguments(
-                commandLineArguments: args ?? Environment.GetCommandLineArgs());
+                args: args ?? Environment.GetCommandLineArgs());
 
         _logger?.LogDebug("... args: " + argSolver.RawArguments);
 

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using SupportPackageDistributor.Configuration;
 using SupportPackageDistributor.Infrastructure.WebServer;
 using SupportPackageDistributor.Infrastructure.WebServer.Exceptions;
-using SupportPackageDistributor.Logger;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Text;

@@ -2,7 +2,6 @@ using System.Runtime.Versioning;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using Microsoft.Extensions.Logging;
-using SupportPackageDistributor.Logger;
 using System.IO.Pipes;
 using Serilog;
 

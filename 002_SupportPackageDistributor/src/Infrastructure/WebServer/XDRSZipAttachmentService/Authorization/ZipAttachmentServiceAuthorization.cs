@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using SupportPackageDistributor.Domain.ValueObjects;
-using SupportPackageDistributor.Infrastructure.WebServer.XDRSZipAttachmentService.Interfaces;
 using SystemInformationProvider;
 
 namespace SupportPackageDistributor.Infrastructure.WebServer.XDRSZipAttachmentService.Authorization;

@@ -1,0 +1,6 @@
+namespace SupportToolSystemWrapper.Interfaces;
+
+public interface IPath
+{
+    string GetFileNameWithoutExtension(string path);
+}
