@@ -150,8 +150,7 @@ namespace DiagnosisPlatformApiClient
             var result = await _dpApiValueProvider.Get<dtos.V2_0.ReleaseInformationDto>(
                 ApiVersion.V2_0, ApiMethod.ReleaseInformation, cancellationToken: cancellationToken);
 
-            // Interpolating the collection logs its type name, not its elements.
-            _logger.LogInformation($"Result for DpApi query for AddOns: {result?.InstalledAddons}");
+            _logger.LogInformation($"Result for DpApi query for AddOns: {string.Join(", ", result?.InstalledAddons ?? Array.Empty<int>())}");
 
             // A present but empty add-on list yields an empty array. Only a null list, or a null
             // result, throws.
@@ -333,7 +332,7 @@ namespace DiagnosisPlatformApiClient
             var result = await _dpApiValueProvider.Get<dtos.V2_0.XentryLicenseDto>(
                 ApiVersion.V2_0, ApiMethod.XentryLicense, cancellationToken: cancellationToken);
 
-            _logger.LogInformation("Result for DpApi query for startkey expiration date: " + result?.Properties?.ExpirationDate);
+            _logger.LogInformation("Result for DpApi query for startkey validity: " + result?.Status);
 
             // This returns the raw license Status string, not the expiration date.
             return result?.Status
@@ -391,7 +390,7 @@ namespace DiagnosisPlatformApiClient
 			_logger.LogInformation($"Result for DpApi query for xd release installation date: {result?.InstallationDate}");
 
 			return result?.InstallationDate
-				?? throw new DpApiValueNotAvailableException(ApiVersion.V2_0, ApiMethod.ImageInformation, "InstallationDate");
+				?? throw new DpApiValueNotAvailableException(ApiVersion.V2_0, ApiMethod.ReleaseInformation, "InstallationDate");
 		}
 
         public async Task<string> GetXentryUpdateServiceAddress(CancellationToken cancellationToken = default)
@@ -447,7 +446,7 @@ namespace DiagnosisPlatformApiClient
             // The start key validity comes from mapping the license Status. A null from the mapper
             // throws instead of returning false.
             return new Mapper.ReleaseInformationToXdStartKeyValidityMapper().FromDto(result?.Status)
-                ?? throw new DpApiValueNotAvailableException(ApiVersion.V2_0, ApiMethod.ReleaseInformation, "Status");
+                ?? throw new DpApiValueNotAvailableException(ApiVersion.V2_0, ApiMethod.XentryLicense, "Status");
         }
 
         /// <summary>
