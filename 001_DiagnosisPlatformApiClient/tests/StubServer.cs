@@ -1,5 +1,4 @@
 using System.Text.Json.Nodes;
-using DiagnosisPlatformApiClient;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Logging.Abstractions;
 

@@ -5,8 +5,8 @@ using Microsoft.Extensions.Logging;
 namespace SystemInformationProvider;
 
 /// <summary>
-/// Reads each value from the DpApi on every access. The calls run on the thread pool, so blocking
-/// on them from a thread with a synchronization context does not deadlock.
+/// Reads each value through a caching DpApiClient. The calls run on the thread pool, so blocking on
+/// them from a thread with a synchronization context does not deadlock.
 /// </summary>
 public class SystemInformationProviderService : ISystemInformationProvider
 {
