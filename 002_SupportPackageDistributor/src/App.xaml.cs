@@ -222,7 +222,7 @@ public partial class App
     {
         _logger?.LogDebug("Timer elapsed event received. Will trigger job handling.");
 
-        ApplicationServicesTimers.LazyIntervalTimerInstance.Stop();
+        ApplicationServicesTimers.ShortIntervalTimerInstance.Stop();
 
         try
         {
@@ -256,9 +256,9 @@ public partial class App
             _logger?.LogInformation("Will retry with next interval.");
         }
 
-        // This is reached on every path because the catch takes all exceptions, so the lazy timer
+        // This is reached on every path because the catch takes all exceptions, so the timer
         // resumes after failed runs too.
-        ApplicationServicesTimers.LazyIntervalTimerInstance.Start();
+        ApplicationServicesTimers.ShortIntervalTimerInstance.Start();
     }
 
     private void SingleInstanceOnArgumentsReceived(object? sender, GenericEventArgs<string> e)

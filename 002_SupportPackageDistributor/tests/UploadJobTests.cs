@@ -54,7 +54,13 @@ public class UploadJobTests : IAsyncLifetime
         var package = WritePackage("pkg_02.zip");
         WriteJob("no-package", [Path.Combine(_watchFolder, "missing.zip")], "{}");
         WriteJob("no-meta", [package], metaData: null);
-        await RunOnePass();
+        WriteJob("locked", [package], "{}");
+        // A job whose files stay locked is given up after a few tries, and the pass goes on.
+        using (File.Open(Path.Combine(_watchFolder, "locked.job"), FileMode.Open, FileAccess.Read, FileShare.None))
+        using (File.Open(Path.Combine(_watchFolder, "locked.meta"), FileMode.Open, FileAccess.Read, FileShare.None))
+        {
+            await Task.Run(() => RunOnePass()).WaitAsync(TimeSpan.FromMinutes(1));
+        }
 
         WriteJob("valid", [package], "{}");
         // A positive age puts the limit in the future: every job is outdated.
@@ -63,7 +69,7 @@ public class UploadJobTests : IAsyncLifetime
         await RunOnePass(gatewayId: "");
 
         Assert.Equal(
-            ["no-meta.job", "no-package.job", "no-package.meta", "pkg_02.zip", "valid.job", "valid.meta"],
+            ["locked.job", "locked.meta", "no-meta.job", "no-package.job", "no-package.meta", "pkg_02.zip", "valid.job", "valid.meta"],
             Directory.GetFiles(_watchFolder).Select(Path.GetFileName).Order());
         Assert.False(Directory.Exists(_stub.StorageFolder));
     }

@@ -13,6 +13,8 @@ public class JobFile
 {
     #region Fields
 
+    private const int BifIoRetries = 5;
+
     private readonly DateTime _createdDateLimit;
 
     private readonly ILogger _logger;
@@ -87,7 +89,7 @@ public class JobFile
     /// Returns true for the first line of the job file that names an existing file; any earlier
     /// lines that do not are logged.
     /// </summary>
-    private bool ExtractJobDetails()
+    private bool ExtractJobDetails(int retries = BifIoRetries)
     {
         var extracted = false;
 
@@ -132,16 +134,16 @@ public class JobFile
 
             File.Delete(tempFileName);
         }
-        catch (IOException exception)
+        catch (IOException exception) when (retries > 0)
         {
-            // IO errors such as a locked file are retried every second with no limit, so a lasting
-            // lock keeps the constructor waiting.
+            // IO errors such as a locked file are retried every second, a few times. After that
+            // the job counts as not extracted, and a later pass picks it up again.
             _logger.LogError(exception.ToString());
 
             _logger.LogInformation("Wait and try again.");
             Thread.Sleep(1000);
 
-            return ExtractJobDetails();
+            return ExtractJobDetails(retries - 1);
         }
         catch (Exception exception)
         {
@@ -150,18 +152,15 @@ public class JobFile
         finally
         {
             // Closing the reader and deleting the temp file a second time is harmless after the
-            // normal path has already done it.
-            if (reader != null)
+            // normal path has already done it. The temp file goes even when the copy failed.
+            try
             {
-                try
-                {
-                    reader.Close();
-                    File.Delete(tempFileName);
-                }
-                catch (Exception exception)
-                {
-                    _logger.LogError(exception.ToString());
-                }
+                reader?.Close();
+                File.Delete(tempFileName);
+            }
+            catch (Exception exception)
+            {
+                _logger.LogError(exception.ToString());
             }
         }
 
@@ -171,7 +170,7 @@ public class JobFile
     /// <summary>
     /// The whole metadata file is kept as raw text; it is not checked to be valid JSON.
     /// </summary>
-    private bool ExtractJobMetaData()
+    private bool ExtractJobMetaData(int retries = BifIoRetries)
     {
         var extracted = false;
 
@@ -199,14 +198,14 @@ public class JobFile
             JobMetaData = json;
             extracted = true;
         }
-        catch (IOException exception)
+        catch (IOException exception) when (retries > 0)
         {
             _logger.LogError(exception.ToString());
 
             _logger.LogInformation("Wait and try again.");
             Thread.Sleep(1000);
 
-            return ExtractJobMetaData();
+            return ExtractJobMetaData(retries - 1);
         }
         catch (Exception exception)
         {
