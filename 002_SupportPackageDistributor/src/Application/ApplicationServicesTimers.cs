@@ -16,30 +16,34 @@ public static class ApplicationServicesTimers
     #region Fields
     private static Timer _lazyIntervalTimer;
     private static Timer _shortIntervalTimer;
+    private static readonly object TimerLock = new();
     #endregion
 
     #region Properties
     /// <summary>
-    /// Lazy creation here has no locking, so two threads that access it first at the same moment
-    /// can each create a timer.
+    /// Lazy creation here runs under a lock, so two threads that access it first at the same
+    /// moment get the same timer.
     /// </summary>
     public static Timer LazyIntervalTimerInstance
     {
         get
         {
-            if (_lazyIntervalTimer != null)
+            lock (TimerLock)
             {
+                if (_lazyIntervalTimer != null)
+                {
+                    return _lazyIntervalTimer;
+                }
+
+                _lazyIntervalTimer = new Timer
+                {
+                    Interval = BifLazyInterval * 1000d
+                };
+
+                _lazyIntervalTimer.Start();
+
                 return _lazyIntervalTimer;
             }
-
-            _lazyIntervalTimer = new Timer
-            {
-                Interval = BifLazyInterval * 1000d
-            };
-
-            _lazyIntervalTimer.Start();
-
-            return _lazyIntervalTimer;
         }
     }
 
@@ -47,19 +51,22 @@ public static class ApplicationServicesTimers
     {
         get
         {
-            if (_shortIntervalTimer != null)
+            lock (TimerLock)
             {
+                if (_shortIntervalTimer != null)
+                {
+                    return _shortIntervalTimer;
+                }
+
+                _shortIntervalTimer = new Timer
+                {
+                    Interval = BifShortInterval * 1000d
+                };
+
+                _shortIntervalTimer.Start();
+
                 return _shortIntervalTimer;
             }
-
-            _shortIntervalTimer = new Timer
-            {
-                Interval = BifShortInterval * 1000d
-            };
-
-            _shortIntervalTimer.Start();
-
-            return _shortIntervalTimer;
         }
     }
     #endregion

@@ -46,12 +46,13 @@ namespace SupportPackageDistributor.Application
         public void Dispose()
         {
             // Only the owner may release. ReleaseMutex throws when called by a thread that does
-            // not own the mutex.
+            // not own the mutex. Every instance closes its handle.
             if (_ownsMutex)
             {
                 _mutex?.ReleaseMutex();
-                _mutex?.Dispose();
             }
+
+            _mutex?.Dispose();
         }
 
         /// <summary>

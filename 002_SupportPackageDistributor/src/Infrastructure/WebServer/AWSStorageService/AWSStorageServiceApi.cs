@@ -30,16 +30,16 @@ public class AWSStorageServiceApi : IAWSStorageServiceApi
 
         // The timeout is infinite because large packages can take longer than the default
         // HttpClient timeout.
-        var httpClient = new HttpClient() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        using var httpClient = new HttpClient() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
-        var request = new HttpRequestMessage(HttpMethod.Put, heavyFileStorageData.PresignedURL)
+        using var request = new HttpRequestMessage(HttpMethod.Put, heavyFileStorageData.PresignedURL)
         {
             Content = progressStreamContent
         };
 
         _logger.LogInformation($"...transfer to AWS started for {Path.GetFileName(path)}.");
 
-        var response = await httpClient.SendAsync(request);
+        using var response = await httpClient.SendAsync(request);
 
         _logger.LogInformation($"...transfer to AWS finished for {Path.GetFileName(path)}.");
 
