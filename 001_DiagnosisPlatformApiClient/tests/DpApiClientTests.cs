@@ -1,7 +1,10 @@
 using System.Net;
 using System.Text.Json.Nodes;
 using DiagnosisPlatformApiClient.dtos.Outbound;
+using DiagnosisPlatformApiClient.dtos.V2_0;
 using DiagnosisPlatformApiClient.Exceptions;
+using DiagnosisPlatformApiClient.Internal;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace DiagnosisPlatformApiClient.Tests;
 
@@ -96,6 +99,13 @@ public class DpApiClientTests : IAsyncLifetime
         var direct = (WebProxy)await client.GetProxy("http://localhost/upload");
         Assert.Null(direct.Address);
         Assert.Equal(proxy.Address, ((WebProxy)await client.GetProxy("http://example.org/upload")).Address);
+
+        // A caller's header dictionary is left as it was given, so it can be sent again.
+        var provider = new DpApiHttpClient(_stub.BaseUrl, NullLoggerFactory.Instance, new HttpClient(), StubServer.ApiKey);
+        var header = new Dictionary<string, string> { ["x-url"] = "http://example.org/upload" };
+        await provider.Get<ProxySettingsDto>(ApiVersion.V2_0, ApiMethod.ProxySettings, header);
+        Assert.Equal("proxy.local", (await provider.Get<ProxySettingsDto>(ApiVersion.V2_0, ApiMethod.ProxySettings, header))!.Address);
+        Assert.Equal(["x-url"], header.Keys);
     }
 
     [Fact]

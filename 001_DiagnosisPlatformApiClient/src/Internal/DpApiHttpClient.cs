@@ -37,9 +37,9 @@ namespace DiagnosisPlatformApiClient.Internal
         public async Task<T?> Get<T>(ApiVersion apiVersion, ApiMethod method, IDictionary<string, string>? header = null,
             CancellationToken cancellationToken = default) where T : class
         {
-            // The caller's dictionary is used directly, so the api-key entry is added to it.
-            // Passing the same dictionary twice makes Add throw because of the duplicate key.
-            var headerDict = header ?? new Dictionary<string, string>();
+            // The api-key entry goes into a copy, so the caller's dictionary stays as given and
+            // can be passed again.
+            var headerDict = new Dictionary<string, string>(header ?? new Dictionary<string, string>());
             var endpoint = apiVersion.Path + "/" + method.Method;
             // This Add sits outside the try, so a duplicate-key error reaches the caller
             // unwrapped.
@@ -47,7 +47,7 @@ namespace DiagnosisPlatformApiClient.Internal
 
             try
             {
-                var result = await Get(endpoint, headerDict, cancellationToken);
+                using var result = await Get(endpoint, headerDict, cancellationToken);
                 return await result.Content.ReadFromJsonAsync<T>(cancellationToken);
             }
             catch (HttpRequestException e)
@@ -68,7 +68,7 @@ namespace DiagnosisPlatformApiClient.Internal
         private async Task<HttpResponseMessage> Get(string endpoint, IDictionary<string, string>? header,
             CancellationToken cancellationToken)
         {
-            var message = new HttpRequestMessage(HttpMethod.Get, _baseUrl + "/" + endpoint);
+            using var message = new HttpRequestMessage(HttpMethod.Get, _baseUrl + "/" + endpoint);
             // Headers.Add validates names and values and throws on headers it treats as invalid.
             // That error then surfaces through the general catch.
             header?.Keys.ToList().ForEach(headerKey => message.Headers.Add(headerKey, header[headerKey]));
