@@ -9,8 +9,8 @@ namespace SupportPackageDistributor.Application;
 public static class ApplicationServicesTimers
 {
     #region Constants
-    const int BifLazyInterval = 60;
-    const int BifShortInterval = 15;
+    const int LazyIntervalInSeconds = 60;
+    const int ShortIntervalInSeconds = 15;
     #endregion
 
     #region Fields
@@ -37,7 +37,7 @@ public static class ApplicationServicesTimers
 
                 _lazyIntervalTimer = new Timer
                 {
-                    Interval = BifLazyInterval * 1000d
+                    Interval = LazyIntervalInSeconds * 1000d
                 };
 
                 _lazyIntervalTimer.Start();
@@ -60,7 +60,7 @@ public static class ApplicationServicesTimers
 
                 _shortIntervalTimer = new Timer
                 {
-                    Interval = BifShortInterval * 1000d
+                    Interval = ShortIntervalInSeconds * 1000d
                 };
 
                 _shortIntervalTimer.Start();

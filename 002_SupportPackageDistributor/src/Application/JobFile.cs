@@ -13,7 +13,7 @@ public class JobFile
 {
     #region Fields
 
-    private const int BifIoRetries = 5;
+    private const int IoRetries = 5;
 
     private readonly DateTime _createdDateLimit;
 
@@ -89,7 +89,7 @@ public class JobFile
     /// Returns true for the first line of the job file that names an existing file; any earlier
     /// lines that do not are logged.
     /// </summary>
-    private bool ExtractJobDetails(int retries = BifIoRetries)
+    private bool ExtractJobDetails(int retries = IoRetries)
     {
         var extracted = false;
 
@@ -170,7 +170,7 @@ public class JobFile
     /// <summary>
     /// The whole metadata file is kept as raw text; it is not checked to be valid JSON.
     /// </summary>
-    private bool ExtractJobMetaData(int retries = BifIoRetries)
+    private bool ExtractJobMetaData(int retries = IoRetries)
     {
         var extracted = false;
 

@@ -8,8 +8,8 @@ namespace SupportPackageDistributor.Infrastructure.WebServer;
 /// <inheritdoc />
 public class SupportPackageUploadService : ISupportPackageUploadService
 {
-    private const string BifScope = "Support Package";
-    private const string BifUploadType = "SupportPackage";
+    private const string Scope = "Support Package";
+    private const string UploadType = "SupportPackage";
     private readonly IAWSStorageServiceApi _awsStorageServiceApi;
     private readonly IZipAttachmentMapper _zipAttachmentMapper;
     private readonly IZipAttachmentServiceApi _zipAttachmentServiceApi;
@@ -35,7 +35,7 @@ public class SupportPackageUploadService : ISupportPackageUploadService
             // uploaded object stays unregistered.
             await _awsStorageServiceApi.UploadHeavyFile(heavyFileStorageDataDto, supportPackageFilePath);
             var zipAttachmentDto = _zipAttachmentMapper.CreateDto(supportPackageFilePath, metaData,
-                heavyFileStorageDataDto.KeyName, BifUploadType, BifScope);
+                heavyFileStorageDataDto.KeyName, UploadType, Scope);
             await _zipAttachmentServiceApi.PostZipAttachment(zipAttachmentDto);
         }
         catch (Exception e)

@@ -15,7 +15,7 @@ public class AWSStorageServiceApi : IAWSStorageServiceApi
 {
     private readonly ILogger<AWSStorageServiceApi> _logger;
 
-    private const int BifBufferSize = 81920;
+    private const int BufferSize = 81920;
 
     public AWSStorageServiceApi(ILoggerFactory loggerFactory)
     {
@@ -26,7 +26,7 @@ public class AWSStorageServiceApi : IAWSStorageServiceApi
     {
         await using var fileStream = File.OpenRead(path);
 
-        var progressStreamContent = new ProgressStreamContent(fileStream, BifBufferSize, (uploaded, total) => _logger.LogTrace($"Uploaded {uploaded} of {total} bytes ({((double)uploaded) / ((double)total):P})"));
+        var progressStreamContent = new ProgressStreamContent(fileStream, BufferSize, (uploaded, total) => _logger.LogTrace($"Uploaded {uploaded} of {total} bytes ({((double)uploaded) / ((double)total):P})"));
 
         // The timeout is infinite because large packages can take longer than the default
         // HttpClient timeout.
@@ -55,7 +55,7 @@ public class AWSStorageServiceApi : IAWSStorageServiceApi
 /// </summary>
 public class ProgressStreamContent : HttpContent
 {
-    private const int BifBufferSize = 81920;
+    private const int DefaultBufferSize = 81920;
 
     private readonly Stream _stream;
 
@@ -67,7 +67,7 @@ public class ProgressStreamContent : HttpContent
     {
         _stream = stream ?? throw new ArgumentNullException(nameof(stream));
         // A zero or negative buffer size falls back to 81920 bytes.
-        _bufferSize = bufferSize > 0 ? bufferSize : BifBufferSize;
+        _bufferSize = bufferSize > 0 ? bufferSize : DefaultBufferSize;
         _progressCallback = progressCallback ?? throw new ArgumentNullException(nameof(progressCallback));
     }
 

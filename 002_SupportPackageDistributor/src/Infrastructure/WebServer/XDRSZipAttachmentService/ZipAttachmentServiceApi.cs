@@ -13,7 +13,7 @@ namespace SupportPackageDistributor.Infrastructure.WebServer.XDRSZipAttachmentSe
 /// <inheritdoc />
 public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
 {
-    private const double BifClientTimeoutInSeconds = 59;
+    private const double ClientTimeoutInSeconds = 59;
     private readonly HttpClient _httpClientInstance;
     private readonly ILogger<ZipAttachmentServiceApi> _logger;
 
@@ -126,7 +126,7 @@ public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
         configuredHttpClientInstance.DefaultRequestHeaders.Add("x-apigw-api-id", xAppId);
         // A 59-second timeout; a request that takes longer throws TaskCanceledException instead of
         // HttpRequestException.
-        configuredHttpClientInstance.Timeout = TimeSpan.FromSeconds(BifClientTimeoutInSeconds);
+        configuredHttpClientInstance.Timeout = TimeSpan.FromSeconds(ClientTimeoutInSeconds);
 
         return configuredHttpClientInstance;
     }
