@@ -156,14 +156,14 @@ public partial class App
                     _systemInformationProvider = new SystemInformationProviderService(_environmentVariables.DpApiBaseUrl, SingleInstance.LoggerFactory, _settings.DiagnosisPlatformApiKey);
 
 
-                    const string xdrsZipAttachmentServicePath = "your-api-gateway-id";
+                    const string apiGatewayId = "your-api-gateway-id";
                     _zipAttachmentServiceAuthorization = new ZipAttachmentServiceAuthorization(_systemInformationProvider);
                     _zipAttachmentServiceApi = new ZipAttachmentServiceApi(
                         SingleInstance.LoggerFactory,
                         _systemInformationProvider,
                         _zipAttachmentServiceAuthorization,
                         _settings.BaseUrl,
-                        xdrsZipAttachmentServicePath);
+                        apiGatewayId);
 
                     _zipAttachmentMapper = new ZipAttachmentMapper(new PathWrap());
 
@@ -178,7 +178,7 @@ public partial class App
 
 
                     // Let's start
-                    ApplicationServicesTimers.ShortIntervalTimerInstance.Elapsed += LazyIntervalTimerInstanceOnElapsed;
+                    ApplicationServicesTimers.ShortIntervalTimerInstance.Elapsed += ShortIntervalTimerInstanceOnElapsed;
 
                     // The startup thread then blocks on AutoEvent, so Startup does not return. The
                     // process ends through Environment.Exit in the exit argument handler or the
@@ -218,7 +218,7 @@ public partial class App
     /// This is async void, so the catch below must cover the whole body. An exception escaping it
     /// could not be observed by the caller.
     /// </summary>
-    private async void LazyIntervalTimerInstanceOnElapsed(object? sender, EventArgs e)
+    private async void ShortIntervalTimerInstanceOnElapsed(object? sender, EventArgs e)
     {
         _logger?.LogDebug("Timer elapsed event received. Will trigger job handling.");
 

@@ -27,10 +27,10 @@ namespace DiagnosisPlatformApiClient.Internal
             CancellationToken cancellationToken = default) where T : class
         {
             // build key
-            var header_key = $"{apiVersion.Path}%%%%%{method.Method}%%%%%{string.Join(string.Empty, header?.Select(kv => "###" + kv.Key+ "###" + kv.Value+ "###") ?? Enumerable.Empty<string>())}";
+            var cacheKey = $"{apiVersion.Path}%%%%%{method.Method}%%%%%{string.Join(string.Empty, header?.Select(kv => "###" + kv.Key+ "###" + kv.Value+ "###") ?? Enumerable.Empty<string>())}";
             
             // check cache
-            if (_cache.TryGetValue(header_key, out var result))
+            if (_cache.TryGetValue(cacheKey, out var result))
             {
                 _logger.LogTrace($"Found cached value for {apiVersion.Path} {method.Method} {string.Join(";", header?.Select(kv => kv.Key + ":" + kv.Value) ?? new List<string>())}");
                 // If an entry was stored under a different T for the same key, the "as" cast
@@ -44,7 +44,7 @@ namespace DiagnosisPlatformApiClient.Internal
             // add non null values to cache
             if (value != null)
             {
-                _cache.Add(header_key, value);
+                _cache.Add(cacheKey, value);
             }
             return value;
         }

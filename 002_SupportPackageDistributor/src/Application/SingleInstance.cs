@@ -56,7 +56,7 @@ namespace SupportPackageDistributor.Application
         }
 
         /// <summary>
-        ///     Listens for arguments being passed from successive instances of the applicaiton via a NamedPipe.
+        ///     Listens for arguments being passed from successive instances of the application via a NamedPipe.
         /// </summary>
         public void ListenForArgumentsFromSuccessiveInstances()
         {

@@ -37,9 +37,9 @@ public class JobFileWatcher
 
         try
         {
-            var jDirectoryInfo = new DirectoryInfo(directory);
+            var directoryInfo = new DirectoryInfo(directory);
             // Only the top directory is searched; subfolders are not scanned for jobs.
-            var jobFiles = jDirectoryInfo.GetFiles(filter, SearchOption.TopDirectoryOnly);
+            var jobFiles = directoryInfo.GetFiles(filter, SearchOption.TopDirectoryOnly);
 
             foreach (var jobFile in jobFiles)
             {

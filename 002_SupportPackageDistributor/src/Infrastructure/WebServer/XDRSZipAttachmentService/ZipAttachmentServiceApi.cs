@@ -19,10 +19,10 @@ public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
 
     public ZipAttachmentServiceApi(ILoggerFactory loggerFactory,
         ISystemInformationProvider systemInformationProvider,
-        IZipAttachmentServiceAuthorization authorization, string baseUrl, string xAppId)
+        IZipAttachmentServiceAuthorization authorization, string baseUrl, string apiGatewayId)
     {
         _logger = loggerFactory.CreateLogger<ZipAttachmentServiceApi>();
-        _httpClientInstance = GetClient(systemInformationProvider, authorization, new Uri(baseUrl), xAppId);
+        _httpClientInstance = GetClient(systemInformationProvider, authorization, new Uri(baseUrl), apiGatewayId);
     }
 
     public async Task<HeavyFileStorageDataDto> GetPresignedUrlForZipAttachment()
@@ -87,7 +87,7 @@ public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
     }
 
     private HttpClient GetClient(ISystemInformationProvider systemInformationProvider,
-        IZipAttachmentServiceAuthorization authorization, Uri baseAddress, string xAppId)
+        IZipAttachmentServiceAuthorization authorization, Uri baseAddress, string apiGatewayId)
     {
         var proxy = new WebProxy();
 
@@ -123,7 +123,7 @@ public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
         configuredHttpClientInstance.DefaultRequestHeaders.Authorization =
             new AuthenticationHeaderValue("Bearer", authorization.ToString());
         configuredHttpClientInstance.DefaultRequestHeaders.UserAgent.ParseAdd("HttpClientSupportPackageUploader/3.0.0");
-        configuredHttpClientInstance.DefaultRequestHeaders.Add("x-apigw-api-id", xAppId);
+        configuredHttpClientInstance.DefaultRequestHeaders.Add("x-apigw-api-id", apiGatewayId);
         // A 59-second timeout; a request that takes longer throws TaskCanceledException instead of
         // HttpRequestException.
         configuredHttpClientInstance.Timeout = TimeSpan.FromSeconds(ClientTimeoutInSeconds);
