@@ -70,9 +70,7 @@ public partial class App
 
             // The provider gets no logger of its own, so it writes through the static Log.Logger.
             // Log.Logger must be assigned first.
-            var loggerFactory = new LoggerFactory(new ILoggerProvider[] { new SerilogLoggerProvider() });
-
-            return loggerFactory;
+            return new LoggerFactory(new ILoggerProvider[] { new SerilogLoggerProvider() });
         }
         catch (Exception e)
         {

@@ -106,7 +106,6 @@ namespace SupportPackageDistributor.Application
                             _logger.LogError(ex, "An unexpected error occurred.");
                         }
                     }
-                    currentElement = null;
                 }
             } while (CurrentJobFileQueue.Count > 0);
 

@@ -26,7 +26,7 @@ public class AWSStorageServiceApi : IAWSStorageServiceApi
     {
         await using var fileStream = File.OpenRead(path);
 
-        var progressStreamContent = new ProgressStreamContent(fileStream, BufferSize, (uploaded, total) => _logger.LogTrace($"Uploaded {uploaded} of {total} bytes ({((double)uploaded) / ((double)total):P})"));
+        var progressStreamContent = new ProgressStreamContent(fileStream, BufferSize, (uploaded, total) => _logger.LogTrace($"Uploaded {uploaded} of {total} bytes ({(double)uploaded / total:P})"));
 
         // The timeout is infinite because large packages can take longer than the default
         // HttpClient timeout.

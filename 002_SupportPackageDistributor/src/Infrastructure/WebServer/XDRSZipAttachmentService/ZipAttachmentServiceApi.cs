@@ -66,8 +66,7 @@ public class ZipAttachmentServiceApi : IZipAttachmentServiceApi
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "/api/xdrs/zip-attachment-service/v1/upload-zip");
             var jsonContent = JsonSerializer.Serialize(dto, new JsonSerializerOptions { WriteIndented = true });
-            var httpContent = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-            request.Content = httpContent;
+            request.Content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
             var response = await _httpClientInstance.SendAsync(request);
             // This logs the whole serialized body, including metadata, at information level.
             _logger.LogInformation(

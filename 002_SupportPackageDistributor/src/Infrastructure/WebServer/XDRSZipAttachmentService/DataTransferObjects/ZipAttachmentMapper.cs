@@ -17,8 +17,6 @@ public class ZipAttachmentMapper : IZipAttachmentMapper
         // or the extension.
         var fileName = _pathInstance.GetFileNameWithoutExtension(supportPackageFilePath);
 
-        var dto = new ZipAttachmentDto(fileName, keyName, uploadType, metaData, scope);
-
-        return dto;
+        return new ZipAttachmentDto(fileName, keyName, uploadType, metaData, scope);
     }
 }
